@@ -285,7 +285,7 @@ public sealed class PremiseCandidateRules
 
     public bool IsStreetSegment(string segment) => StreetSegmentRegex.IsMatch(segment);
 
-    private static string NormalizeNumber(string value)
+    internal static string NormalizeNumber(string value)
     {
         if (TextChecks.IsBlank(value))
         {

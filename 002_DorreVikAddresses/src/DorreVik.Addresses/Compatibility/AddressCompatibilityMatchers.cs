@@ -81,6 +81,9 @@ public sealed class AddressLabelMatcher
     public bool SameHouseNumber(string catalogNumber, string titleNumber) { if (string.IsNullOrEmpty(titleNumber)) return false; if (catalogNumber == null) throw new ArgumentNullException("catalogNumber"); return catalogNumber.Replace("к", "/") == (titleNumber ?? "").Replace("к", "/"); }
     /// <summary>Слово обозначает какой-либо населённый пункт, кроме города.</summary>
     public bool IsSettlementStreetPrefix(string prefix) { return prefix != null && SettlementPrefixes.Contains(prefix); }
+    /// <summary>Каталожная метка (слева) и заголовок (справа) называют один дом на одной улице.</summary>
+    public bool Matches(string left, string right)
+    { var catalog = HouseParts(left); var title = HouseParts(right); if (catalog.Number == null || !SameHouseNumber(catalog.Number, title.Number)) return false; var words = StreetWords(left, catalog.Raw, false, false); var titleWords = StreetWords(right, title.Raw, true, false); return words.Count > 0 && words.All(titleWords.Contains); }
     #endregion
     #region Parse
     /// <summary>Разбирает адресную строку в запрос к каталогу.</summary>

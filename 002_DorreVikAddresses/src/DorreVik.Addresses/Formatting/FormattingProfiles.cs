@@ -37,7 +37,7 @@ namespace DorreVik.Addresses.Formatting
                 throw new ArgumentNullException("formatOptions");
             if (formatOptions.ShowHouse &&
                 address.HouseSelector != null &&
-                address.HouseSelector.Kind != HouseSelectorKind.House)
+                address.HouseSelector.Kind != HouseSelectorKind.Single)
                 throw new ArgumentException(
                     "Старый профиль форматирует только одиночный дом.",
                     "address");
@@ -179,7 +179,7 @@ namespace DorreVik.Addresses.Formatting
             bool cityAllowed = true;
             bool includeLocality = false;
             bool isResidential = true;
-            if (options.SettingsOrigin == AddressFormatSettingsOrigin.Original)
+            if (options.SettingsOrigin == SettingsOrigin.Explicit)
             {
                 bool original_city = options.ShowCity;
                 bool original_locality = options.ShowLocality;

@@ -4,7 +4,7 @@ public sealed class AddressComponent<T>
     where T : class
 {
     public AddressComponent(T? value)
-        : this(value, value == null ? ComponentState.ConfirmedAbsent : ComponentState.Found) { }
+        : this(value, value == null ? ComponentState.ConfirmedAbsent : ComponentState.Known) { }
 
     public AddressComponent(T? value, ComponentState state)
     {

@@ -10,7 +10,7 @@ internal static class AddressTextFolding
     internal static string? FoldText(string? value) =>
         value == null ? null : FoldKnownText(value);
 
-    internal static string FoldKnownText(string value) =>
+    internal static string FoldKnownText(this string value) =>
         value.Trim().ToLowerInvariant().Replace('ё', 'е');
 
     internal static string? FoldDesignation(string? value)

@@ -38,12 +38,12 @@ public sealed class PremiseDesignationParser
 
         string kindText = match.Groups["kind"].Value.ToLowerInvariant();
         PremiseKind kind =
-            kindText.StartsWith("апарт", StringComparison.Ordinal) ? PremiseKind.Apartment :
-            kindText.StartsWith("кв", StringComparison.Ordinal) ? PremiseKind.Flat :
+            kindText.StartsWith("апарт", StringComparison.Ordinal) ? PremiseKind.Apartments :
+            kindText.StartsWith("кв", StringComparison.Ordinal) ? PremiseKind.Apartment :
             kindText.StartsWith("оф", StringComparison.Ordinal) ? PremiseKind.Office :
             kindText is "мм" or "мпс" or "машино-место" or "машиноместо" or "м/м" or "м-м" ? PremiseKind.ParkingSpace :
             kindText.StartsWith("ком", StringComparison.Ordinal) ? PremiseKind.Room :
-            kindText.StartsWith("пом", StringComparison.Ordinal) || kindText.EndsWith(" помещение", StringComparison.Ordinal) ? PremiseKind.Premises :
+            kindText.StartsWith("пом", StringComparison.Ordinal) || kindText.EndsWith(" помещение", StringComparison.Ordinal) ? PremiseKind.Premise :
             PremiseKind.Unknown;
         PremisePurpose purpose = kindText is "жилое помещение" ? PremisePurpose.Living :
             kindText is "нежилое помещение" ? PremisePurpose.NonLiving : PremisePurpose.Unknown;

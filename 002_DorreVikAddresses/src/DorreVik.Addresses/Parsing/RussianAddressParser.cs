@@ -181,7 +181,7 @@ public sealed class RussianAddressParser
             }
             if (components.ContainsKey(field))
                 componentConflict = true;
-            components[field] = new AddressComponent<string>(name, components.ContainsKey(field) ? ComponentState.Ambiguous : ComponentState.Parsed);
+            components[field] = new AddressComponent<string>(name, components.ContainsKey(field) ? ComponentState.Ambiguous : ComponentState.Known);
             types[field] = type;
         }
 

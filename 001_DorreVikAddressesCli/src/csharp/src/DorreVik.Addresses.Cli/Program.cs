@@ -115,14 +115,14 @@ public static class Program
     private static object NormalizeAddress(string? text)
     {
         var document = AddressParser.Parse(text);
-        return new { status = document.Status, normalized = document.Status == ParseStatus.Complete ? Normalizer.Normalize(document.Address) : null };
+        return new { status = document.Status, normalized = document.Status == ParseStatus.Parsed ? Normalizer.Normalize(document.Address) : null };
     }
 
     private static object Compare(string? leftText, string? rightText)
     {
         var left = AddressParser.Parse(leftText);
         var right = AddressParser.Parse(rightText);
-        if (left.Status != ParseStatus.Complete || right.Status != ParseStatus.Complete) throw new ArgumentException("incomplete-address");
+        if (left.Status != ParseStatus.Parsed || right.Status != ParseStatus.Parsed) throw new ArgumentException("incomplete-address");
         var comparison = Comparer.Compare(left.Address, right.Address);
         return new { verdict = comparison.Verdict, reasons = comparison.Reasons };
     }

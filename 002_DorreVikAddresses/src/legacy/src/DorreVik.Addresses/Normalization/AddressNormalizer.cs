@@ -64,7 +64,7 @@ public sealed class AddressNormalizer
         if (address.Premise != null)
         {
             Field(result, "premise-kind", address.Premise.Kind.ToString());
-            if (address.Premise.Purpose != ApartmentPurpose.Unknown)
+            if (address.Premise.Purpose != PremisePurpose.Unknown)
             {
                 Field(result, "premise-purpose", address.Premise.Purpose.ToString());
             }
