@@ -102,6 +102,7 @@ public class CliTests
         var composite = Result("""{"operation":"spoken","text":"сто двадцать три/пять"}""");
         Assert.Equal(123, composite.GetProperty("value").GetInt32());
         Assert.Equal(5, composite.GetProperty("secondary").GetInt32());
+        Assert.Equal(102, Result("""{"operation":"spoken","text":"сто второй"}""").GetProperty("value").GetInt32());
         Assert.Equal("NoAddress", Text(Result("""{"operation":"spoken","text":"двадцать двадцать"}"""), "kind"));
     }
 

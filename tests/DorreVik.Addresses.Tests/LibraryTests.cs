@@ -121,6 +121,7 @@ public class LibraryTests
         Assert.Equal("Московская обл, д Грязь, ул Садовая, д. 3", FormattingProfileCatalog.CompactHouseAddress.Format(village, options));
         var district = Address("Московская обл, г Химки, мкр Сходня, ул Садовая, д 3");
         Assert.Equal("Московская обл, Химки, ул Садовая, д. 3", FormattingProfileCatalog.CompactHouseAddress.Format(district, options));
+        Assert.Equal("Респ Татарстан, Казань, ул Баумана, д. 7", FormattingProfileCatalog.CompactHouseAddress.Format(Address("Респ Татарстан, г Казань, ул Баумана, д 7"), options));
     }
 
     [Fact]

@@ -56,7 +56,7 @@ namespace DorreVik.Addresses.Formatting
                 return null;
             if (regionPrefix == null || regionPrefix == "" || regionPrefix == "г")
                 return region;
-            if (regionPrefix == "Респ")
+            if (string.Equals(regionPrefix, "Респ", System.StringComparison.OrdinalIgnoreCase))
                 return "Респ " + region;
             return region + " " + regionPrefix;
         }

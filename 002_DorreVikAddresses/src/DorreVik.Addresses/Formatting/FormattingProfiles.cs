@@ -254,7 +254,7 @@ namespace DorreVik.Addresses.Formatting
 
             if (regionPrefix == null || regionPrefix == "г")
                 return region;
-            if (regionPrefix == "Респ")
+            if (string.Equals(regionPrefix, "Респ", StringComparison.OrdinalIgnoreCase))
                 return regionPrefix + " " + region;
 
             return region + " " + regionPrefix;
