@@ -27,6 +27,7 @@ public class CompatibilityTests
 
         var quarters = new CadastralQuarterRules();
         Assert.Equal("50:10:0010101", quarters.DetermineBuildingQuarter(new[] { ("50:10:0010101:1", "Квартира"), ("50:10:0010101:2", "Квартира"), ("50:10:0020202:3", "Здание"), ("50:10:0020202:4", "Здание") }, row => row.Item1, row => row.Item2));
+        Assert.False(quarters.BelongsToQuarter("50:10:0010101:7", "50:10:001010"));
         Assert.Equal(new[] { "50:10:0010101:7" }, quarters.FilterPremisesInQuarters(new[] { ("50:10:0010101:7", "Квартира"), ("50:10:0010101:8", "Здание"), ("50:10:0020202:9", "Квартира") }, Quarter, row => row.Item1, row => row.Item2).Select(row => row.Item1));
 
         var records = new CadastralRecordMatchRules();
@@ -104,6 +105,7 @@ public class CompatibilityTests
         var reading = parser.Extract("г Москва, ул Тверская, д 1, офис 12");
         Assert.Equal(("12", PremiseKind.Office), (reading.Number, reading.Kind));
         Assert.Equal(PremiseKind.ParkingSpace, parser.DetectKind("машино-место 3"));
+        Assert.Null(parser.Extract("г Москва, квартал 5").Kind);
         var imported = parser.ParseImported("пом. 5");
         Assert.Equal(("5", false), (imported.Number, imported.IsResidential));
         Assert.Equal("12", parser.ParseImported("12к3").Number);

@@ -23,6 +23,8 @@ public class LibraryTests
         var spoken = new SpokenAddressParser();
         var parts = spoken.Parse("улица Ленина дом двадцать пять квартира семь");
         Assert.Equal(("Ленина", "25", "7"), (parts.Street, parts.House, parts.Apartment));
+        var corrected = spoken.Parse("улица Ленина, дом не пять, а семь, квартира 3");
+        Assert.Equal(("Ленина", "7", "3"), (corrected.Street, corrected.House, corrected.Apartment));
         var avenue = spoken.Parse("Ленинский проспект, дом 5 корпус 2, квартира 12");
         Assert.Equal(("Ленинский проспект", "5 корпус 2", "12"), (avenue.Street, avenue.House, avenue.Apartment));
         Assert.Equal("25 корпус 2", spoken.ScopedHouse("Ленина 25 корпус 2"));
@@ -95,6 +97,9 @@ public class LibraryTests
             Assert.Equal(expected[profile.ProfileId].Explicit, profile.Format(address, shown));
             Assert.Equal(expected[profile.ProfileId].Legacy, profile.Format(address, AddressFormatOptions.LegacyMissing));
         }
+        var building = new RussianAddress(street: new("Ленина"), house: new HouseDesignation(null, null, new[] { new HousePart(HousePartType.Building, "1") }));
+        Assert.Equal(("Ленина, к. 1", "к. 1"), (FormattingProfileCatalog.InvertedHouseLabels.Format(building, shown), FormattingProfileCatalog.HouseNumberAndParts.Format(building, shown)));
+        Assert.Equal("Ленина", FormattingProfileCatalog.InvertedDefaultHouseLabels.Format(Address("г Химки, ул Ленина"), AddressFormatOptions.LegacyMissing));
         Assert.Same(FormattingProfileCatalog.CompactHouseAddress, FormattingProfileCatalog.Get("compact-house-address"));
         Assert.Null(FormattingProfileCatalog.Find("unknown"));
         Assert.Throws<ArgumentException>(() => FormattingProfileCatalog.Get("unknown"));
@@ -163,10 +168,13 @@ public class LibraryTests
         var read = new HierarchicalAddressNoteRules().ReadFields(Fields("г Москва, ул Тверская, д 1, Квартира5")!, code => code,
             NotePremiseReading.RecoverAndValidate, Anchor, null!, CultureInfo.InvariantCulture, null!);
         Assert.Equal(("г Москва, ул Тверская, д 1, Квартира5", "5"), (read.Text, read.PremiseNumber));
+        Assert.Equal("5", new HierarchicalAddressNoteRules().ReadFields(Fields("г Москва, ул Тверская, д 1, квартира 5")!, code => code,
+            NotePremiseReading.RecoverAndValidate, Anchor, null!, CultureInfo.InvariantCulture, null!).PremiseNumber);
     }
 
     [Theory]
     [InlineData("г Москва, ул Тверская, д 2", HierarchicalAddressDiagnostic.HouseAddressMismatch)]
+    [InlineData("г Москва, ул Тверская, д 15, Квартира5", HierarchicalAddressDiagnostic.HouseAddressMismatch)]
     [InlineData("г Москва, ул Тверская, д 1, чердак", HierarchicalAddressDiagnostic.UnrecognizedPremiseKind)]
     public void NoteRecoveryReportsWhatItCannotRead(string note, HierarchicalAddressDiagnostic diagnostic)
     {

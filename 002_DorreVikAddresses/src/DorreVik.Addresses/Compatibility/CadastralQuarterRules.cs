@@ -38,7 +38,7 @@ namespace DorreVik.Addresses.Compatibility
         {
             return TextChecks.IsEmpty(quarter)
                 || (!string.IsNullOrEmpty(cadastralNumber)
-                    && cadastralNumber.StartsWith(quarter, StringComparison.Ordinal));
+                    && string.Equals(ExtractQuarter(cadastralNumber), quarter, StringComparison.Ordinal));
         }
 
         public bool BelongsToQuarters(string cadastralNumber, ISet<string> quarters)

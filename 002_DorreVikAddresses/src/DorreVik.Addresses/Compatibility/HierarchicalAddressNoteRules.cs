@@ -123,7 +123,7 @@ namespace DorreVik.Addresses.Compatibility
                 throw new NullReferenceException();
             }
             string[] segments = note.Split(',');
-            string housePattern = "(д|Д| |д\\.|Д\\.)" + anchor.HouseNumber;
+            string housePattern = "(д|Д| |д\\.|Д\\.)" + anchor.HouseNumber + "(?!\\w)";
             string houseText = null;
             int houseIndex = -1;
             for (int cursor = 0; cursor < segments.Length; cursor++) {
@@ -147,7 +147,7 @@ namespace DorreVik.Addresses.Compatibility
                     kind = _premiseFields.ParseKind(segments[cursor], culture);
                     (string fullLabel, string shortLabel) labels = Labels(kind.Value);
                     premise = Regex.Replace(segments[cursor],
-                        labels.fullLabel + "|" + labels.shortLabel, "");
+                        labels.fullLabel + "|" + labels.shortLabel, "", RegexOptions.IgnoreCase);
                 } catch (Exception) { }
             }
             if (kind == null) {

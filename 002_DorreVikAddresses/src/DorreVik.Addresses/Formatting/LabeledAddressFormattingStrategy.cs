@@ -28,7 +28,7 @@ internal sealed class LabeledAddressFormattingStrategy(AddressLabelStyle style) 
             AppendPart(text, ", к. ", house?.FindPart(HousePartType.Building)?.Value);
             AppendPart(text, ", строение ", house?.FindPart(HousePartType.Structure)?.Value);
             AppendPart(text, ", лит. ", house?.FindPart(HousePartType.Letter)?.Value?.ToUpper());
-            return text.ToString().Trim();
+            return text.ToString().TrimStart(',').Trim();
         }
         if (options.ShowRegion)
             AppendPart(text, "", address.Region.Value, ", ");
@@ -46,7 +46,7 @@ internal sealed class LabeledAddressFormattingStrategy(AddressLabelStyle style) 
         AppendPart(text, ", строение ", house?.FindPart(HousePartType.Structure)?.Value);
         AppendPart(text, ", лит. ", house?.FindPart(HousePartType.Letter)?.Value?.ToUpper());
         AppendPart(text, ", офис ", address.Premise?.Number.Value);
-        return text.ToString().Replace("  ", " ").Replace(" ,", ",").Trim();
+        return text.ToString().Replace("  ", " ").Replace(" ,", ",").Replace(",,", ",").Trim().TrimEnd(',');
     }
     private static void AppendPart(StringBuilder text, string prefix, string? value, string suffix = "")
     {

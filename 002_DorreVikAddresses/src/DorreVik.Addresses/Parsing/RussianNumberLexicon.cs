@@ -58,7 +58,7 @@ internal static class RussianNumberLexicon
     {
         if (value >= 1000)
             return SpokenNumberForm.Scale;
-        return word.EndsWith("ый", StringComparison.Ordinal) || word.EndsWith("ий", StringComparison.Ordinal) ||
+        return word.EndsWith("ый", StringComparison.Ordinal) || word.EndsWith("ий", StringComparison.Ordinal) || word.EndsWith("ой", StringComparison.Ordinal) ||
             word.EndsWith("ая", StringComparison.Ordinal) || word.EndsWith("ья", StringComparison.Ordinal)
                 ? SpokenNumberForm.Ordinal
                 : SpokenNumberForm.Cardinal;

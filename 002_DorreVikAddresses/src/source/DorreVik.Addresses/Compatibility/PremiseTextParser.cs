@@ -37,7 +37,7 @@ public sealed class PremiseTextParser
          PremiseKind.Apartments),
         (new Regex(@"(?<!\p{L})комнат\w*\.?\s*(.+?)$", RegexOptions.Compiled | RegexOptions.IgnoreCase),
          PremiseKind.Room),
-        (new Regex(@"(?<!\p{L})кв(?:артира)?\.?\s*(.+?)$", RegexOptions.Compiled | RegexOptions.IgnoreCase),
+        (new Regex(@"(?<!\p{L})кв(?:артира)?(?!\p{L})\.?\s*(.+?)$", RegexOptions.Compiled | RegexOptions.IgnoreCase),
          PremiseKind.Apartment),
     };
 

@@ -120,8 +120,8 @@ public sealed class SpokenAddressParser
         if (correction.Success)
         {
             var value = correction.Groups["value"].Value;
-            var previous = Marker.Match(text);
-            if (!Marker.IsMatch(value) && previous.Success) value = previous.Groups["field"].Value + " " + value;
+            var previous = Marker.Matches(text[..correction.Index]).LastOrDefault() ?? Match.Empty;
+            if (Marker.Match(value) is not { Success: true, Index: 0 } && previous.Success) value = text[..previous.Index] + previous.Groups["field"].Value + " " + value;
             if (Marker.IsMatch(value)) text = value;
         }
         text = NormalizeNumberOrder(text);
