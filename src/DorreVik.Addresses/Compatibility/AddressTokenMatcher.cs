@@ -219,14 +219,14 @@ public sealed class AddressTokenMatcher
         }
 
         // Регион — первое слово сегмента, не являющееся словом обозначения.
-        var noiseTokens = segments[start].ToLowerInvariant().Split([' ', '.'], StringSplitOptions.RemoveEmptyEntries)
+        var nameTokens = segments[start].ToLowerInvariant().Split([' ', '.'], StringSplitOptions.RemoveEmptyEntries)
             .Where(t => !RegionNoiseTokens.Contains(t)).ToList();
-        if (noiseTokens.Count == 0)
+        if (nameTokens.Count == 0)
         {
             return null;
         }
 
-        return noiseTokens[0];
+        return nameTokens[0];
     }
 
     private static string NormalizeSegment(string value) => string.Join(" ",

@@ -62,10 +62,10 @@ namespace DorreVik.Addresses.Compatibility
                 .Select(group => group.Select(row => row.Display).OrderBy(text => text.Length).First())
                 .OrderBy(text => text, PremiseTextComparer.Instance)
                 .ToList();
-            var safeSkipped = withoutCadastralNumber
+            var withoutNumberCount = withoutCadastralNumber
                 .Count(row => Key(number(row)).Length == 0);
 
-            return new MissingPremiseNumbers(missing, safeSkipped);
+            return new MissingPremiseNumbers(missing, withoutNumberCount);
         }
 
         private static string Key(string number)

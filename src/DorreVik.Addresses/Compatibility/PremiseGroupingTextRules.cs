@@ -57,15 +57,15 @@ public sealed class PremiseGroupingTextRules
 
         if (houseCadastralNumbers != null)
         {
-            var cards = houseCadastralNumbers
+            var cadastralNumbers = houseCadastralNumbers
                 .Where(x => !TextChecks.IsBlank(x))
                 .Select(x => x.Trim().ToLowerInvariant())
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .OrderBy(x => x, StringComparer.OrdinalIgnoreCase)
                 .ToArray();
-            if (cards.Length > 0)
+            if (cadastralNumbers.Length > 0)
             {
-                return "cn:" + string.Join("|", cards);
+                return "cn:" + string.Join("|", cadastralNumbers);
             }
         }
 

@@ -179,7 +179,7 @@ public sealed class SpokenAddressParser
                 else street = null;
                 consumed = value.Length;
             }
-            for (var index2 = match.Index; index2 < match.Index + match.Length + consumed; index2++) chars[index2] = ' ';
+            for (var charIndex = match.Index; charIndex < match.Index + match.Length + consumed; charIndex++) chars[charIndex] = ' ';
         }
         return new Parts(hasStreet, street, hasHouse, house, hasApartment, apartment,
             Spaces.Replace(new string(chars), " ").Trim(' ', ',', '.', ';', '!', '?'), hasEntrance, entrance, houseCount > 1);

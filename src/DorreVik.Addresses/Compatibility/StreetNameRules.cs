@@ -86,16 +86,16 @@ public sealed class StreetNameRules
             return null;
         }
         List<string> segments = fullAddress.Split(',').Select(raw => raw.Trim()).Where(segment => segment.Length != 0).ToList();
-        return segments.FirstOrDefault(segment => ReadStreetName(segment) is { ByMarker: false })
+        return segments.FirstOrDefault(segment => ReadStreetName(segment) is { ByNumber: false })
                ?? segments.FirstOrDefault(segment => ReadStreetName(segment) is not null);
     }
 
     /// <summary>
     /// The street a segment names, read at the first marker that yields one: a name word after it, an
     /// ordinal (or a number right before a house marker) after it, a name word before it, then any number
-    /// after or before it. <c>ByMarker</c> is set when the street is named by a number.
+    /// after or before it. <c>ByNumber</c> is set when the street is named by a number.
     /// </summary>
-    private (string Word, bool ByMarker, bool IsSuffix, string Before, string After)? ReadStreetName(string segment)
+    private (string Word, bool ByNumber, bool IsSuffix, string Before, string After)? ReadStreetName(string segment)
     {
         foreach (string marker in StreetTypeMarkersLongFirst)
         {
@@ -196,7 +196,7 @@ public sealed class StreetNameRules
         {
             return new(StringComparer.Ordinal);
         }
-        (string Word, bool ByMarker, bool IsSuffix, string Before, string After)? reading = ReadStreetName(segment);
+        (string Word, bool ByNumber, bool IsSuffix, string Before, string After)? reading = ReadStreetName(segment);
         if (reading is null)
         {
             return NameTextNumbers(segment, fromLeft: false);
@@ -213,7 +213,7 @@ public sealed class StreetNameRules
         // Only the part before a line break counts: a second address after it must not add its numbers.
         int lineBreak = nameText.IndexOf('·');
         List<string> tokens = AddressTokenMatcher.TokenRegex.Matches((lineBreak < 0 ? nameText : nameText[..lineBreak]).FoldKnownText()).Cast<Match>().Select(match => match.Value).ToList();
-        bool unitNumberSeen = false;
+        bool nameWordSeen = false;
         for (int index = 0; index < tokens.Count; index++)
         {
             string token = tokens[index];
@@ -232,7 +232,7 @@ public sealed class StreetNameRules
             {
                 // Past a name word, a bare number not followed by another name word starts the house
                 // part when the name stands after the marker.
-                if (unitNumberSeen && !fromLeft && (index + 1 >= tokens.Count || !IsNameWord(tokens[index + 1])))
+                if (nameWordSeen && !fromLeft && (index + 1 >= tokens.Count || !IsNameWord(tokens[index + 1])))
                 {
                     break;
                 }
@@ -241,11 +241,11 @@ public sealed class StreetNameRules
             else if (LetteredNumberRegex.IsMatch(token))
             {
                 numbers.Add(token);
-                unitNumberSeen = true;
+                nameWordSeen = true;
             }
             else if (token.Length > 1 && !StreetTypeByMarker.ContainsKey(token) && !AddressTokenMatcher.StreetTypeTokens.Contains(token))
             {
-                unitNumberSeen = true;
+                nameWordSeen = true;
             }
         }
         return numbers;

@@ -100,9 +100,9 @@ public sealed class StructuredAddressQueries
         string? kind = null;
         foreach (string token in tokens)
         {
-            if (BlockKind(token) is string bk)
+            if (BlockKind(token) is string abbreviation)
             {
-                kind = bk;
+                kind = abbreviation;
                 continue;
             }
             parts.Add((kind ?? "корп.") + " " + token);
