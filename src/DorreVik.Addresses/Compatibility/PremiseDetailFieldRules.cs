@@ -124,7 +124,7 @@ public sealed class PremiseDetailFieldRules
             cadastral,
             NonEmpty(fields.PreviousCadastralNumber),
             totalArea,
-            use == PremiseUse.Residential ? Decimal(fields.Auxiliary) : (decimal?)null,
+            use == PremiseUse.Residential ? Decimal(fields.Auxiliary) : null,
             use == PremiseUse.Residential ? NonEmpty(fields.RoomCount) : null,
             use == PremiseUse.Residential ? NonEmpty(fields.EntranceNumber) : null,
             isCommonProperty,
@@ -152,6 +152,6 @@ public sealed class PremiseDetailFieldRules
     private static decimal? Decimal(string value)
         => string.IsNullOrWhiteSpace(value)
             || !decimal.TryParse(value.Trim().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out var s)
-            ? (decimal?)null
+            ? null
             : s;
 }

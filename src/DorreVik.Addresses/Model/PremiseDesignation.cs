@@ -3,7 +3,7 @@ namespace DorreVik.Addresses.Model;
 public sealed class PremiseDesignation
 {
     public PremiseDesignation(AddressComponent<string> number)
-        : this(number, PremiseKind.Unknown, (AddressComponent<string>)null!) { }
+        : this(number, PremiseKind.Unknown, null!) { }
 
     public PremiseDesignation(AddressComponent<string> number, PremiseKind kind, AddressComponent<string> roomNumber)
         : this(number, kind, roomNumber, PremisePurpose.Unknown) { }

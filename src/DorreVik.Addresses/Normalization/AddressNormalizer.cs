@@ -69,7 +69,7 @@ public sealed class AddressNormalizer
                 Field(result, "premise-purpose", address.Premise.Purpose.ToString());
             }
             Component(result, "premise", address.Premise.Number, null, true);
-            Component(result, "room", address.Premise.RoomNumber ?? new AddressComponent<string>((string)null), null, true);
+            Component(result, "room", address.Premise.RoomNumber ?? new AddressComponent<string>(null), null, true);
         }
         return result.ToString();
     }

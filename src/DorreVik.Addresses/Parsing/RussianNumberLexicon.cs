@@ -28,8 +28,7 @@ internal static class RussianNumberLexicon
 
     internal static RussianNumberWord? Find(string word, SpokenNumberGrammar grammar)
     {
-        RussianNumberWord value;
-        return Words.TryGetValue(word, out value!) && (value.Grammars & grammar) != 0 ? value : null;
+        return Words.TryGetValue(word, out RussianNumberWord value) && (value.Grammars & grammar) != 0 ? value : null;
     }
 
     private static Dictionary<string, RussianNumberWord> ReadWords()
