@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorreVik.Addresses.Tests;
 
-// The program's jobs C1–C17, each through Program.Serve as the program joins the library.
+// The program's operations, each through Program.Serve as the program joins the library.
 public class CliTests
 {
     private static JsonElement[] Serve(params string[] requests)

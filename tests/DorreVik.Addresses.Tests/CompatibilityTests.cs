@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorreVik.Addresses.Tests;
 
-// The compatibility rules L13–L22, called as a caller calls them.
+// The compatibility rules, called as a caller calls them.
 public class CompatibilityTests
 {
     private static readonly HashSet<string> Quarter = new() { "50:10:0010101" };

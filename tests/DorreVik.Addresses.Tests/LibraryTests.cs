@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DorreVik.Addresses.Tests;
 
-// The library's jobs L1–L12, called as a caller calls them.
+// The library's parsing, formatting, comparison and identifier calls, made as a caller makes them.
 public class LibraryTests
 {
     private static readonly RussianAddressParser Parser = new();
