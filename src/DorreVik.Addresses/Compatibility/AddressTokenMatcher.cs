@@ -219,7 +219,7 @@ public sealed class AddressTokenMatcher
         }
 
         // Регион — первое слово сегмента, не являющееся словом обозначения.
-        var nameTokens = segments[start].ToLowerInvariant().Split([' ', '.'], StringSplitOptions.RemoveEmptyEntries)
+        var nameTokens = segments[start].ToLowerInvariant().Replace('ё', 'е').Split([' ', '.'], StringSplitOptions.RemoveEmptyEntries)
             .Where(t => !RegionNoiseTokens.Contains(t)).ToList();
         if (nameTokens.Count == 0)
         {

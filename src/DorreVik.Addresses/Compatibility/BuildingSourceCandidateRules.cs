@@ -89,13 +89,13 @@ namespace DorreVik.Addresses.Compatibility
             }
 
             string escaped = Regex.Escape(StripLetterSuffix(part) ?? string.Empty);
-            if (Regex.IsMatch(address, @"\b(?:стр|строение)\.?\s*№?\s*" + escaped,
+            if (Regex.IsMatch(address, @"\b(?:стр|строение)\.?\s*№?\s*" + escaped + @"(?!\d)",
                     RegexOptions.IgnoreCase))
             {
                 return HousePartType.Structure;
             }
 
-            if (Regex.IsMatch(address, @"\b(?:к|корп|корпус)\.?\s*№?\s*" + escaped,
+            if (Regex.IsMatch(address, @"\b(?:к|корп|корпус)\.?\s*№?\s*" + escaped + @"(?!\d)",
                     RegexOptions.IgnoreCase))
             {
                 return HousePartType.Building;

@@ -37,7 +37,7 @@ public sealed class AddressIdentifierParser
         return CadastralNumber.TryParse(value, out _);
     }
 
-    public bool IsOfficial(AddressReference? reference) => CanonicalOfficialValue(reference) != null;
+    public bool IsOfficial(AddressReference? reference) => reference != null && CanonicalOfficialValue(reference) != null;
 
     /// <summary>Каноническое значение идентификатора в его системе;
     /// три системы остаются раздельными и никогда не объединяются.</summary>

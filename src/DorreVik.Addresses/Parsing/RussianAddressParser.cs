@@ -92,7 +92,7 @@ public sealed class RussianAddressParser
     private static readonly Regex RegionWithAlias = Syntax.Pattern(@"^\s*(?<name>.+?\s+(?<kind>область|республика|край|автономный округ)\s+-\s+\S.*?)\s*$");
     private static readonly Regex Country = Syntax.Pattern(@"^\s*(?:россия|российская федерация|рф)\s*$");
     private static readonly Regex House = Syntax.Pattern(@"^\s*(?:домовладение|владение|двлд|влд|дом|вл|д)\.?(?=\s*(?:№\s*)?[0-9])");
-    private static readonly Regex HousePart = Syntax.Pattern(@"^\s*(?:корпус|строение|литера|литер|сооружение|корп|стр|лит|соор|к)\.?\s*");
+    private static readonly Regex HousePart = Syntax.Pattern(@"^\s*(?:корпус|строение|литера|литер|сооружение|корп|стр|лит|соор|к)(?![а-яё])\.?\s*");
     private static readonly Regex Premise = Syntax.Pattern(@"^\s*(?:" + PremiseDesignationParser.KindNames + @")\.?(?=\s*(?:№\s*)?[0-9IVXLCDM])");
     private static readonly Regex CommaSegments = new("[^,]+", RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
     private static readonly Regex MentionSegments = new(@"[^;\r\n]+", RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
